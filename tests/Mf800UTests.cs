@@ -1,0 +1,19 @@
+using Xunit;
+using Reader = global::MF_800U.MF_800U;
+
+namespace MF800U.Tests
+{
+    public class Mf800UTests
+    {
+        [Fact]
+        public void HexConversions()
+        {
+            Assert.Equal("0AFF12", Reader.ToHexString(Reader.ToDigitsBytes("0AFF12")));
+            Assert.Equal(new byte[] { 0xAB, 0xC0 }, Reader.ToDigitsBytes("ABC"));
+            Assert.Equal(new byte[] { 0xAB, 0xCD }, Reader.ToDigitsBytes("abcd"));
+            Assert.Equal(new byte[] { 0x01 }, Reader.ToDigitsBytes("G1"));
+            Assert.Equal(15, Reader.GetHexBitsValue((byte)'f'));
+            Assert.Equal(0, Reader.GetHexBitsValue((byte)'g'));
+        }
+    }
+}
