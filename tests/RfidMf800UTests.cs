@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using Xunit;
 using Reader = RFID_MF_800U.MF_800U;
 
@@ -8,6 +10,32 @@ namespace MF800U.Tests
 {
     public class RfidMf800UTests
     {
+        // The stand-in card's serial as rf_anticoll gives it: four bytes and a zero fifth.
+        const string Serial = "3A7C51E200";
+        const string Key = "FFFFFFFFFFFF";
+
+        // Port open, antenna on, type A and a card requested.
+        static Reader Ready()
+        {
+            var reader = new Reader();
+            reader.rf_init_com(1, Reader.Baud.baud_115200);
+            reader.rf_antenna_sta(Reader.AntennaStatus.enable);
+            reader.rf_init_type(Reader.WorkType.TYPE_A);
+            reader.rf_request(Reader.RequestMode.All_Mode);
+            return reader;
+        }
+
+        // Ready, then the card selected and sector 1 authenticated with key A.
+        static Reader Sector1()
+        {
+            var reader = Ready();
+            string serial = "";
+            reader.rf_anticoll(ref serial);
+            reader.rf_select(serial);
+            reader.rf_M1_authentication2(Reader.KeyModel.Model_keyA, 1, Key);
+            return reader;
+        }
+
         [Fact]
         public void HexConversions()
         {
@@ -17,6 +45,141 @@ namespace MF800U.Tests
             Assert.Equal(new byte[] { 0x01 }, Reader.ToDigitsBytes("G1"));
             Assert.Equal(15, Reader.GetHexBitsValue((byte)'f'));
             Assert.Equal(0, Reader.GetHexBitsValue((byte)'g'));
+        }
+
+        [Fact]
+        public void SleepWaitsTheTimeAsked()
+        {
+            var watch = Stopwatch.StartNew();
+            new Reader().sleep(50);
+            Assert.True(watch.Elapsed.TotalMilliseconds >= 50);
+        }
+
+        [Fact]
+        public void LibVerGivesAVersion()
+        {
+            Assert.Matches("^[0-9]+$", new Reader().lib_ver());
+        }
+
+        [Fact]
+        public void OpenAndClosePort()
+        {
+            var reader = new Reader();
+            Assert.True(reader.rf_init_com(1, Reader.Baud.baud_9600));
+            Assert.True(reader.rf_closePort());
+            Assert.False(reader.rf_closePort());
+            Assert.False(reader.rf_init_com(1, (Reader.Baud)12345));
+            Assert.False(reader.rf_closePort());
+            Assert.False(reader.rf_light(Reader.LightColor.red));
+        }
+
+        [Fact]
+        public void GetModel()
+        {
+            var reader = Ready();
+            Assert.Equal("128  Length 1", reader.rf_get_model());
+            reader.rf_closePort();
+            Assert.Equal("", reader.rf_get_model());
+        }
+
+        [Fact]
+        public void DeviceNumber()
+        {
+            var reader = Ready();
+            Assert.True(reader.rf_init_device_num(7));
+            Assert.Equal("7", reader.rf_get_device_number());
+            Assert.True(reader.rf_init_device_num(300));
+            Assert.Equal("300", reader.rf_get_device_number());
+        }
+
+        [Fact]
+        public void InitType()
+        {
+            var reader = Ready();
+            Assert.True(reader.rf_init_type(Reader.WorkType.ISO15693));
+            Assert.False(reader.rf_request(Reader.RequestMode.All_Mode));
+            Assert.False(reader.rf_init_type((Reader.WorkType)0x43));
+            Assert.True(reader.rf_init_type(Reader.WorkType.TYPE_A));
+            Assert.True(reader.rf_request(Reader.RequestMode.All_Mode));
+        }
+
+        [Fact]
+        public void Antenna()
+        {
+            var reader = Ready();
+            Assert.True(reader.rf_antenna_sta(Reader.AntennaStatus.disable));
+            Assert.False(reader.rf_request(Reader.RequestMode.All_Mode));
+            Assert.True(reader.rf_antenna_sta(Reader.AntennaStatus.enable));
+            Assert.True(reader.rf_request(Reader.RequestMode.All_Mode));
+        }
+
+        [Fact]
+        public void Light()
+        {
+            var reader = Ready();
+            foreach (Reader.LightColor color in Enum.GetValues(typeof(Reader.LightColor)))
+                Assert.True(reader.rf_light(color));
+            Assert.False(reader.rf_light((Reader.LightColor)4));
+        }
+
+        [Fact]
+        public void Display()
+        {
+            var reader = new Reader();
+            Assert.True(reader.WriteTime(42));
+            Assert.Equal("42  length 1", reader.ReadTime());
+            Assert.True(reader.DisplayTime(1));
+            Assert.False(reader.DisplayTime(2));
+            Assert.True(reader.DisPlayString(0x41, 1));
+        }
+
+        [Fact]
+        public void RequestAnticollSelectHalt()
+        {
+            var reader = Ready();
+            string serial = "";
+            Assert.True(reader.rf_anticoll(ref serial));
+            Assert.Equal(Serial, serial);
+            Assert.False(reader.rf_select("3A7C51E300"));
+            Assert.True(reader.rf_select(serial));
+            Assert.True(reader.rf_halt());
+            Assert.False(reader.rf_request(Reader.RequestMode.Halt_Mode));
+            Assert.True(reader.rf_request(Reader.RequestMode.All_Mode));
+        }
+
+        [Fact]
+        public void Authentication()
+        {
+            var reader = Sector1();
+            Assert.True(reader.rf_M1_authentication2(Reader.KeyModel.Model_keyA, 1, Key));
+            Assert.True(reader.rf_M1_authentication2(Reader.KeyModel.Model_keyB, 1, Key));
+            Assert.False(reader.rf_M1_authentication2(Reader.KeyModel.Model_keyA, 1, "FFFFFFFFFFFE"));
+        }
+
+        [Fact]
+        public void WriteAndReadBlocks()
+        {
+            var reader = Sector1();
+            Assert.True(reader.rf_M1_write(4, "00112233445566778899AABBCCDDEEFF"));
+            Assert.True(reader.rf_M1_write(5, "0123456789ABCDEF0123456789ABCDEF"));
+            Assert.Equal("00112233445566778899AABBCCDDEEFF", reader.rf_M1_read(4));
+            Assert.Equal("0123456789ABCDEF0123456789ABCDEF", reader.rf_M1_read(5));
+            Assert.Equal("", reader.rf_M1_read(8));
+            Assert.False(reader.rf_M1_write(8, "00112233445566778899AABBCCDDEEFF"));
+            Assert.True(reader.rf_M1_authentication2(Reader.KeyModel.Model_keyA, 0, Key));
+            Assert.False(reader.rf_M1_write(0, "00112233445566778899AABBCCDDEEFF"));
+        }
+
+        [Fact]
+        public void ValueBlocks()
+        {
+            var reader = Sector1();
+            Assert.True(reader.rf_M1_initval(6, 100));
+            Assert.True(reader.rf_M1_increment(6, 25));
+            Assert.True(reader.rf_M1_decrement(6, 5));
+            Assert.Equal(120, reader.rf_M1_readval(6));
+            Assert.True(reader.rf_M1_write(5, "00000000000000000000000000000000"));
+            Assert.False(reader.rf_M1_increment(5, 1));
         }
     }
 }
