@@ -176,7 +176,7 @@ int rf_M1_authentication2(int16_t icdev, unsigned char mode, unsigned char secnr
 /* The block adr if the port is open and adr lies in the authenticated sector, else NULL. */
 static unsigned char *block(unsigned char adr)
 {
-    return port_open && card == ACTIVE && adr < 64 && adr / 4 == auth_sector ? blocks[adr] : NULL;
+    return port_open && adr < 64 && adr / 4 == auth_sector ? blocks[adr] : NULL;
 }
 
 static void put_le(unsigned char *p, uint32_t v)
