@@ -60,9 +60,10 @@ int rf_ClosePort(void)
 
 int rf_get_model(int16_t icdev, unsigned char *pVersion, unsigned char *pLen)
 {
+    static const char model[] = "MF-800U";
     NEED_PORT;
-    *pVersion = 0x80;
-    *pLen = 1;
+    memcpy(pVersion, model, sizeof model - 1);
+    *pLen = sizeof model - 1;
     return 0;
 }
 

@@ -77,7 +77,7 @@ namespace MF800U.Tests
         public void GetModel()
         {
             var reader = Ready();
-            Assert.Equal("128  Length 1", reader.rf_get_model());
+            Assert.Equal("MF-800U  Length 7", reader.rf_get_model());
             reader.rf_closePort();
             Assert.Equal("", reader.rf_get_model());
         }
@@ -126,11 +126,11 @@ namespace MF800U.Tests
         public void Display()
         {
             var reader = new Reader();
-            Assert.True(reader.WriteTime(42));
-            Assert.Equal("42  length 1", reader.ReadTime());
+            Assert.True(reader.WriteTime(new byte[] { 0x26, 0x12, 0x14, 0x01, 0x09, 0x30, 0x00 }));
+            Assert.Equal("26121401093000  length 7", reader.ReadTime());
             Assert.True(reader.DisplayTime(1));
             Assert.False(reader.DisplayTime(2));
-            Assert.True(reader.DisPlayString(0x41, 1));
+            Assert.True(reader.DisPlayString(new byte[] { 0x41, 0x42 }, 2));
         }
 
         [Fact]
@@ -162,6 +162,7 @@ namespace MF800U.Tests
             var reader = Sector1();
             Assert.True(reader.rf_M1_write(4, "00112233445566778899AABBCCDDEEFF"));
             Assert.True(reader.rf_M1_write(5, "0123456789ABCDEF0123456789ABCDEF"));
+            Assert.False(reader.rf_M1_write(4, "0011"));
             Assert.Equal("00112233445566778899AABBCCDDEEFF", reader.rf_M1_read(4));
             Assert.Equal("0123456789ABCDEF0123456789ABCDEF", reader.rf_M1_read(5));
             Assert.Equal("", reader.rf_M1_read(8));
@@ -180,6 +181,7 @@ namespace MF800U.Tests
             Assert.Equal(120, reader.rf_M1_readval(6));
             Assert.True(reader.rf_M1_write(5, "00000000000000000000000000000000"));
             Assert.False(reader.rf_M1_increment(5, 1));
+            Assert.Throws<InvalidOperationException>(() => reader.rf_M1_readval(5));
         }
     }
 }

@@ -27,7 +27,7 @@ namespace RFID_MF_800U
         [DllImport("MasterRD.dll")]
         static extern int rf_ClosePort();
         [DllImport("MasterRD.dll")]
-        static extern int rf_get_model(Int16 icdev, ref byte pVersion, ref byte pLen);
+        static extern int rf_get_model(Int16 icdev, byte[] pVersion, ref byte pLen);
         [DllImport("MasterRD.dll")]
         static extern int rf_init_device_number(Int16 icdev);
         [DllImport("MasterRD.dll")]
@@ -45,13 +45,13 @@ namespace RFID_MF_800U
         [DllImport("MasterRD.dll")]
         static extern int des_decrypt(IntPtr szOut, IntPtr szIn, Int32 inlen, IntPtr key, Int32 keylen);
         [DllImport("SL_Paper.dll")]
-        static extern int ReadTime(Int16 icdev, ref byte pData, ref byte pLen);
+        static extern int ReadTime(Int16 icdev, byte[] pData, ref byte pLen);
         [DllImport("SL_Paper.dll")]
-        static extern int WriteTime(Int16 icdev, byte pData);
+        static extern int WriteTime(Int16 icdev, byte[] pData);
         [DllImport("SL_Paper.dll")]
         static extern int DisPlayTime(Int16 icdev, byte bShowFlag);
         [DllImport("SL_Paper.dll")]
-        static extern int DisPlayString(Int16 icdev, byte pData, byte Len);
+        static extern int DisPlayString(Int16 icdev, byte[] pData, byte Len);
 
         /* 非接基本函数*/
         [DllImport("MasterRD.dll")]
@@ -176,15 +176,13 @@ namespace RFID_MF_800U
 
         public string rf_get_model()
         {
-            byte pVersion = 0;
+            byte[] pVersion = new byte[255];
             byte pLen = 0;
-            int ret = rf_get_model(ICDEV, ref pVersion, ref pLen);
+            int ret = rf_get_model(ICDEV, pVersion, ref pLen);
             if (ret == 0)
             {
-                // The result is display text only: the first model byte and the reported length.
-                // The rest of the model data never arrives, because a single byte is passed by
-                // ref.
-                return pVersion.ToString() + "  "+"Length "+ pLen.ToString() ;
+                // The result is display text only: the model string and the reported length.
+                return System.Text.Encoding.ASCII.GetString(pVersion, 0, pLen) + "  "+"Length "+ pLen.ToString() ;
             }
             else
             { 
@@ -263,14 +261,14 @@ namespace RFID_MF_800U
 
         public string ReadTime()
         {
-            byte pData = 0;
+            byte[] pData = new byte[255];
             byte pLen = 0;
-            int ret = ReadTime(ICDEV, ref pData, ref pLen);
+            int ret = ReadTime(ICDEV, pData, ref pLen);
             if (ret == 0)
             {
-                // As with rf_get_model, only one byte of time data is returned, along with the
-                // reported length.
-                return pData.ToString() + "  " +"length "+ pLen.ToString();
+                // The time data is returned in hex, along with the reported length.
+                Array.Resize(ref pData, pLen);
+                return ToHexString(pData) + "  " +"length "+ pLen.ToString();
             }
             else
             {
@@ -278,7 +276,7 @@ namespace RFID_MF_800U
             }
         }
 
-        public bool WriteTime(byte pData)
+        public bool WriteTime(byte[] pData)
         {
             int ret = WriteTime(ICDEV, pData);
             if (ret == 0)
@@ -305,10 +303,9 @@ namespace RFID_MF_800U
         }
 
         /// <summary>
-        /// Passes one data byte plus a length. The native side gets a single byte by value, not a
-        /// buffer.
+        /// Passes the string's bytes plus its length.
         /// </summary>
-        public bool DisPlayString(byte pData, byte pLen)
+        public bool DisPlayString(byte[] pData, byte pLen)
         {
             int ret = DisPlayString(ICDEV, pData, pLen);
             if (ret == 0)
@@ -465,9 +462,11 @@ namespace RFID_MF_800U
         public Int32 rf_M1_readval(byte adr)
         {
             Int32 pValue = 0;
-            // The return code is ignored. On failure the result is 0, which can't be told apart
-            // from a real stored value of 0.
-            rf_M1_readval(ICDEV, adr, ref pValue);
+            // A failed read throws, as no returned value could be told apart from a stored one.
+            if (rf_M1_readval(ICDEV, adr, ref pValue) != 0)
+            {
+                throw new InvalidOperationException("rf_M1_readval failed");
+            }
             return pValue;
         }
 
@@ -497,9 +496,13 @@ namespace RFID_MF_800U
 
         public bool rf_M1_write(byte adr, string Data)
         {
-            // The data string's length is not checked here. Fewer than 32 hex digits gives a
-            // buffer shorter than the 16 bytes read in rf_M1_read.
+            // Fewer than 32 hex digits can't fill the 16-byte block the native write reads, so
+            // such data is refused.
             byte[] pData = ToDigitsBytes(Data);
+            if (pData.Length < 16)
+            {
+                return false;
+            }
             unsafe
             {
                 fixed (byte* ptr = pData)

@@ -59,7 +59,7 @@ namespace MF_800U
         /// 查询机的机型
         /// </summary>
         [DllImport("MasterRD.dll")]
-        private static extern int rf_get_model(short icdev, ref byte pVersion, ref byte pLen);
+        private static extern int rf_get_model(short icdev, byte[] pVersion, ref byte pLen);
 
         /// <summary>
         /// 机号设置
@@ -113,13 +113,13 @@ namespace MF_800U
         /// 读时间
         /// </summary>
         [DllImport("SL_Paper.dll")]
-        private static extern int ReadTime(Int16 icdev, ref Byte pData, ref Byte pLen);
+        private static extern int ReadTime(Int16 icdev, Byte[] pData, ref Byte pLen);
 
         /// <summary>
         /// 写时间
         /// </summary>
         [DllImport("SL_Paper.dll")]
-        private static extern int WriteTime(Int16 icdev, Byte pData);
+        private static extern int WriteTime(Int16 icdev, Byte[] pData);
 
         /// <summary>
         /// 时间显示控制
@@ -131,7 +131,7 @@ namespace MF_800U
         /// 显示字符串
         /// </summary>
         [DllImport("SL_Paper.dll")]
-        private static extern int DisPlayString(Int16 icdev, Byte pData, Byte Len);
+        private static extern int DisPlayString(Int16 icdev, Byte[] pData, Byte Len);
 
         /// <summary>
         /// 寻卡
@@ -340,14 +340,14 @@ namespace MF_800U
         /// </summary>
         public String rf_get_model()
         {
-            byte version = 0;
+            byte[] version = new byte[255];
             byte Length = 0;
 
-            if (rf_get_model(ICDEV, ref version, ref Length) == 0x0000)
+            if (rf_get_model(ICDEV, version, ref Length) == 0x0000)
             {
-                // Only the first byte the native call writes is kept in version. The result looks
-                // like "5  Length 8", with the byte value and the length both in decimal.
-                return version + "  Length " + Length;
+                // The result looks like "MF-800U  Length 7": the model string, then its length in
+                // decimal.
+                return System.Text.Encoding.ASCII.GetString(version, 0, Length) + "  Length " + Length;
             }
 
             return string.Empty;
@@ -439,14 +439,14 @@ namespace MF_800U
         /// </summary>
         public String ReadTime()
         {
-            byte Data = 0;
+            byte[] Data = new byte[255];
             byte Length = 0;
 
-            if (ReadTime(ICDEV, ref Data, ref Length) == 0x0000)
+            if (ReadTime(ICDEV, Data, ref Length) == 0x0000)
             {
-                // As in rf_get_model, only a single byte of the returned time data is kept, and it
-                // is formatted in decimal next to the length.
-                return Data + "  length " + Length;
+                // The returned time data is formatted in hex next to its length.
+                Array.Resize(ref Data, Length);
+                return ToHexString(Data) + "  length " + Length;
             }
 
             return string.Empty;
@@ -455,8 +455,8 @@ namespace MF_800U
         /// <summary>
         /// 写时间
         /// </summary>
-        /// <param name="pData">字节数</param>
-        public bool WriteTime(Byte pData)
+        /// <param name="pData">时间数据</param>
+        public bool WriteTime(Byte[] pData)
         {
             if (WriteTime(ICDEV, pData) == 0x0000)
             {
@@ -485,7 +485,7 @@ namespace MF_800U
         /// </summary>
         /// <param name="pData">待显示的字符串</param>
         /// <param name="pLen">字符串长度</param>
-        public bool DisPlayString(Byte pData, Byte pLen)
+        public bool DisPlayString(Byte[] pData, Byte pLen)
         {
             if (DisPlayString(ICDEV, pData, pLen) == 0x0000)
             {
@@ -655,9 +655,11 @@ namespace MF_800U
             int value = 0;
 
 
-            // The status is ignored. A failed read returns 0, which looks the same as a block that
-            // really holds 0.
-            rf_M1_readval(ICDEV, adr, ref value);
+            // A failed read throws, as no returned value could be told apart from a stored one.
+            if (rf_M1_readval(ICDEV, adr, ref value) != 0x0000)
+            {
+                throw new InvalidOperationException("rf_M1_readval failed");
+            }
             return value;
         }
 
@@ -698,8 +700,12 @@ namespace MF_800U
         public bool rf_M1_write(Byte adr, string Data)
         {
             // The native call gets no length and reads the block from the pointer. Data must
-            // decode to a full 16 bytes (32 hex characters), or it reads past the array.
+            // decode to a full 16 bytes (32 hex characters), or it is refused.
             Byte[] PData = ToDigitsBytes(Data);
+            if (PData.Length < 16)
+            {
+                return false;
+            }
 
             unsafe
             {
