@@ -370,7 +370,7 @@ namespace RFID_MF_800U
         public bool rf_select(string serialId)
         {
             sbyte Size=0;
-            byte[] Snr = (byte[])ToDigitsBytes(serialId);
+            byte[] Snr = ToDigitsBytes(serialId);
             unsafe
             {
                 fixed (byte* ptr = Snr)
